@@ -93,7 +93,7 @@ namespace LOGGDPR
             // Unmanaged value (ex. included by PFU architecture definition, to identify a "this/these retain year" vision)
             if ((int)value == GenericValue.ErrorValue || (int)value == GenericValue.UnmanagedValue)
             {
-                dateToReturn.AddDays(-value);
+                dateToReturn = dateToReturn.AddDays(-(int)value);
             }
             else if (value > 0)
             {
