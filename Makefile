@@ -3,7 +3,7 @@ NUGET_PACKAGES ?= $(HOME)/.nuget/packages
 XUNIT = $(NUGET_PACKAGES)/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 
 test: build
-	LD_LIBRARY_PATH=$(CURDIR)/stubs/native MONO_IOMAP=all mono $(XUNIT) Tests/bin/Debug/net48/Tests.dll
+	LD_LIBRARY_PATH=$(CURDIR)/stubs/native MONO_IOMAP=all mono $(XUNIT) Tests/bin/Debug/net48/Tests.dll -noshadow
 
 build:
 	$(MAKE) -C stubs/native

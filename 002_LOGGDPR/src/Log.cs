@@ -49,9 +49,9 @@ namespace LOGGDPR
             // The company code follows the message on a new line, uppercased, inside the fixed
             // Italian label.
             Message = galroraLog.message.Trim() + Environment.NewLine + "(azienda riferimento: " + galroraLog.company.ToUpper() + ")";
-            // The date must be yyyyMMdd digits and the time a six-digit HHmmss number, so time
-            // 143005 yields "14:30:05"; ParseExact throws on anything else.
-            string stDateTime = galroraLog.date.Substring(0, 4) + "-" + galroraLog.date.Substring(4, 2) + "-" + galroraLog.date.Substring(6, 2) + " " + galroraLog.time.ToString().Substring(0, 2) + ":" + galroraLog.time.ToString().Substring(2, 2) + ":" + galroraLog.time.ToString().Substring(4, 2);
+            // The date must be yyyyMMdd digits and the time an HHmmss number, read as six digits so
+            // that time 93005 yields "09:30:05"; ParseExact throws on anything else.
+            string stDateTime = galroraLog.date.Substring(0, 4) + "-" + galroraLog.date.Substring(4, 2) + "-" + galroraLog.date.Substring(6, 2) + " " + galroraLog.time.ToString("D6").Substring(0, 2) + ":" + galroraLog.time.ToString("D6").Substring(2, 2) + ":" + galroraLog.time.ToString("D6").Substring(4, 2);
             TimeStamp = DateTime.ParseExact(stDateTime, "yyyy-MM-dd HH:mm:ss", null);
         }
 
