@@ -9,9 +9,7 @@ namespace Tests
         [Fact]
         public void SignedFileGivesItsIssuer()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            string error;
-            Assert.True(0 == Tools.Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=Test-Signer -keyout " + dir + "/key.pem -out " + dir + "/cert.pem", out error), error);
+            string dir = Tools.NewCertificate(), error;
             Assert.True(0 == Tools.Run("osslsigncode", "sign -certs " + dir + "/cert.pem -key " + dir + "/key.pem -in " + typeof(DigitalSign).Assembly.Location + " -out " + dir + "/signed.exe", out error), error);
 
             string msg;

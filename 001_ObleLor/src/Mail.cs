@@ -556,9 +556,9 @@ public class Mail : _Mail
             message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", "2");
 
             if (enableSSL)
-            { message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl", "1"); }
+            { message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl", "true"); }
             else
-            { message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl", "0"); }
+            { message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl", "false"); }
 
 			//Invio mail
 			System.Web.Mail.SmtpMail.SmtpServer=smtpserver;
