@@ -18,6 +18,7 @@ namespace Tests
             "row=20261217|9|anna@example.it|abianchi|PC2|171045|STAMPE|F|D|Stampa scheda|ESA|az1|0\n";
 
         string data, privacy;
+        int exitCode;
 
         string Run(string content, bool withPrivacyFolder = true)
         {
@@ -27,7 +28,7 @@ namespace Tests
             File.WriteAllText(data, content);
             if (withPrivacyFolder) Directory.CreateDirectory(privacy);
             string native = Path.Combine(Tools.Root, "stubs/native"), error;
-            Tools.Run("mono", Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "LOGGDPR.exe"), out error, new Dictionary<string, string>
+            exitCode = Tools.Run("mono", Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "LOGGDPR.exe"), out error, new Dictionary<string, string>
             {
                 { "MONO_IOMAP", "all" },
                 { "LD_PRELOAD", Path.Combine(native, "libkernel32.dll.so") },
@@ -48,6 +49,7 @@ namespace Tests
         {
             string log = Run(Header + "row=20261216|6|old@example.it|old|PC1|100000|X|I|R|Gia inviata|ESA|az1|1\n" + Rows);
             Assert.Contains("Termine procedura", log);
+            Assert.Equal(0, exitCode);
 
             string upload = Assert.Single(Uploads());
             UserActivityLog sent;
@@ -73,6 +75,7 @@ namespace Tests
         public void FailedUploadLeavesRowsPending()
         {
             Run(Header + Rows, withPrivacyFolder: false);
+            Assert.Equal(255, exitCode);
             Assert.Empty(Uploads());
             string[] lines = File.ReadAllLines(data);
             Assert.Equal(3, lines.Count(l => l.EndsWith("|0")));

@@ -88,6 +88,7 @@ namespace Tests
                 {
                     var mail = NewMail(receiver);
                     mail.To = "a@example.it";
+                    mail.Bcc = "d@example.it";
                     mail.EnableSSL = true;
                     mail.UseImplicitSSL = true;
                     mail.Send();
@@ -95,7 +96,7 @@ namespace Tests
                     Assert.Equal("", mail.ErrorDescription);
                     var message = Assert.Single(receiver.Messages);
                     Assert.True(message.Secured);
-                    Assert.Equal(new[] { "a@example.it", "me@example.it" }, message.Recipients.ToArray());
+                    Assert.Equal(new[] { "a@example.it", "d@example.it", "me@example.it" }, message.Recipients.ToArray());
                 }
             }
             finally

@@ -372,10 +372,7 @@ public class Mail : _Mail
 			{
 				foreach(string allegato in attachments.Split(';'))
 				{
-					// Existence is tested on the untrimmed entry, so a path with spaces around it
-					// after ';' is skipped, even though the attachment itself would be built from
-					// the trimmed path.
-					if(System.IO.File.Exists(allegato))
+					if(System.IO.File.Exists(allegato.Trim()))
 					{
 						Attachment data=new Attachment(allegato.Trim());
 						message.Attachments.Add(data);	
@@ -427,9 +424,8 @@ public class Mail : _Mail
 		}
 		catch(Exception e)
 		{
-			// If the MailMessage constructor had not run, message would still be null here and
-			// building the error text would throw from inside the catch.
-			AddError(e.Message + "\r\nDestinatario: " + to + "\r\nOggetto: " + message.Subject);
+			// message is still null when the SmtpClient constructor threw.
+			AddError(e.Message + "\r\nDestinatario: " + to + "\r\nOggetto: " + (message != null ? message.Subject : ""));
 		}
 		finally
 		{
@@ -485,12 +481,15 @@ public class Mail : _Mail
             if (cc != null && cc != "")
             { message.Cc = cc; }
 
+            //Bcc
+            if (bcc != null && bcc != "")
+            { message.Bcc = bcc; }
+
             //Salvataggio copia
             switch (saveacopy)
             {
                 case 1:
-                    // Bcc starts empty on this path, so the ';' is only added when Cc already
-                    // holds addresses.
+                    // The ';' is only added when Bcc already holds addresses.
                     if (message.Bcc != "") { message.Bcc += ";"; }
                     message.Bcc += from;
                     break;
@@ -534,9 +533,9 @@ public class Mail : _Mail
             {
                 foreach (string allegato in attachments.Split(';'))
                 {
-                    if (System.IO.File.Exists(allegato))
+                    if (System.IO.File.Exists(allegato.Trim()))
                     { 
-                    System.Web.Mail.MailAttachment data = new System.Web.Mail.MailAttachment(allegato);
+                    System.Web.Mail.MailAttachment data = new System.Web.Mail.MailAttachment(allegato.Trim());
                     message.Attachments.Add(data);
                     }
                 }
@@ -567,8 +566,7 @@ public class Mail : _Mail
         }
         catch (Exception e)
         {
-            // Same pattern as the Net Mail path: message is null only if its constructor failed,
-            // and then this line throws.
+            // message is null only if its constructor failed, and then this line throws.
             AddError(e.Message + "\r\nDestinatario: " + to + "\r\nOggetto: " + message.Subject);
         }
         finally

@@ -80,8 +80,8 @@ namespace LOGGDPR
         }
 
         /// <summary>
-        /// The caller owns the returned block until FromPtr frees it, so each block goes through
-        /// FromPtr at most once and is not used afterwards.
+        /// The caller owns the returned block until FromPtr or Marshal.FreeHGlobal frees it, so each
+        /// block is freed once and is not used afterwards.
         /// </summary>
         public IntPtr ToPtr()
         {

@@ -62,6 +62,7 @@ namespace LOGGDPR
             IntPtr p = InitialLog.ToPtr();
 
             rowNumber = GetLogRow(hWnd, 1, 3, p); //Legge Log Appoggio (riga 1)
+            Marshal.FreeHGlobal(p);
 
             // Contract codes are fetched only when a row exists; otherwise Company, Environment
             // and Installation stay empty strings.
@@ -145,6 +146,7 @@ namespace LOGGDPR
             }
             
             rowNumber = GetLogRow(hWnd, 1, 4, p); //Chiude il file
+            Marshal.FreeHGlobal(p);
 
             return rowNumber;
         }
@@ -172,6 +174,7 @@ namespace LOGGDPR
             // LogSender.GetLogSummary.
             if (rowNumber <= 0 )
             {
+                Marshal.FreeHGlobal(p);
                 return null;
             }
 

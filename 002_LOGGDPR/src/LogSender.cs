@@ -55,7 +55,7 @@ namespace LOGGDPR
             return ls;
         }
 
-        public void Send()
+        public bool Send()
         {
             AgyoDebugLog.Instance.Write(DebugLogMode.Debug, "Reading Log Summary!");
             var logSummary = GetLogSummary();
@@ -63,14 +63,14 @@ namespace LOGGDPR
             AgyoDebugLog.Instance.Write(DebugLogMode.Full, "Read Log Summary!");
             AgyoDebugLog.Instance.Write(DebugLogMode.Debug, "Rows to Send: {0}.", logSummary.ToSendRows.Count);
 
-            Send(logSummary);
+            return Send(logSummary);
         }
 
         /// <summary>
         /// The reader must still be open, since both outcomes below close it; this overload can
-        /// also take a summary built elsewhere.
+        /// also take a summary built elsewhere. The result tells whether the service took the upload.
         /// </summary>
-        public void Send(LogSummary logSummary)
+        public bool Send(LogSummary logSummary)
         {
             AgyoActLogConverter conv = new AgyoActLogConverter();
 
@@ -93,7 +93,7 @@ namespace LOGGDPR
                 {
                     AgyoDebugLog.Instance.Write(DebugLogMode.Full, "Sending failed!");
                     _galroraLogReader.CloseConnection();
-                    return;
+                    return false;
                 }
 
                 AgyoDebugLog.Instance.Write(DebugLogMode.Debug, "Cleaning Logs!");
@@ -101,6 +101,7 @@ namespace LOGGDPR
                 // the count is the number of rows in this header.
                 _galroraLogReader.DeleteSendedDataAndCloseConnection(true, DateTime.Now.ToString(), headLog.UserActivityLogRows.Count, response.UUID);
             }
+            return true;
         }
 
     }

@@ -44,7 +44,7 @@ namespace LOGGDPR
 
         private string TimeStamp()
         {
-            return DateTime.Now.ToString("yyyy/MM/dd/hh:mm:ss");
+            return DateTime.Now.ToString("yyyy/MM/dd/HH:mm:ss");
         }
 
         public void Write(string context, Exception ex)

@@ -79,7 +79,8 @@ namespace LOGGDPR
                 SenderInfo si = new SenderInfo(actKeyData, log.Installation, log.Environment, log.Company);
 
                 LogSender ls = new LogSender(si, log);
-                ls.Send();
+                if (ls.Send())
+                    result = 0;
             }
 
             return result;
