@@ -19,7 +19,7 @@ namespace LOGGDPR
 
         private void PtrToStruct(IntPtr ptr)
         {
-            this.activationKey = (ActKeyData._INFOACTKEY)Marshal.PtrToStructure(ptr, typeof(ActKeyData._INFOACTKEY));
+            this.activationKey = (_INFOACTKEY)Marshal.PtrToStructure(ptr, typeof(_INFOACTKEY));
             Marshal.FreeHGlobal(ptr);
         }
 

@@ -15,7 +15,7 @@ namespace LOGGDPR
     {
         internal UserActivityLog CreateAgyoHeadLog(SenderInfo si)
         {
-            var model = new UserActivityLog()
+            return new UserActivityLog()
             {
                Product = si.ProductName,
                VatCode = si.VatCode,
@@ -29,23 +29,20 @@ namespace LOGGDPR
                EnvironmentCode = si.TsIdEnvironmentCode,
                InstallationCode = si.TsIdInstallationCode,
             };
-
-            return model;
         }
 
         internal List<UserActivityLogRow> CreateLogRows(List<Log> logs)
         {
             // ToList runs every mapping here, so one record with an unexpected operation code
             // throws out of this method and no rows are returned.
-            List<UserActivityLogRow> logActRow = logs.Select(x => MapLog(x)).ToList();
-            return logActRow;
+            return logs.Select(x => MapLog(x)).ToList();
         }
 
         private UserActivityLogRow MapLog(Log log)
         {
             // A missing TimeStamp is replaced with the local time of the mapping; the reading
             // constructor of Log always sets one, only the parameterless one leaves it null.
-            var logRow = new UserActivityLogRow()
+            return new UserActivityLogRow()
             {
                 Action = log.Action,
                 Application = log.Application,
@@ -57,9 +54,6 @@ namespace LOGGDPR
                 TeamSystemID = log.TeamSystemId,
                 TimeStamp = (log.TimeStamp == null ? DateTime.Now : log.TimeStamp.Value),
             };
-
-            return logRow;
-
         }
 
         /// <summary>

@@ -112,18 +112,17 @@ namespace LOGGDPR
                 // as 4294967295 for -1 or 4294967197 for -99.
                 if (value.AddDays(GenericValue.ErrorValue) == System.DateTime.MinValue)
                 {
-                    return (uint)(GenericValue.ErrorValue);
+                    return (uint)GenericValue.ErrorValue;
                 }
                 else if (value.AddDays(GenericValue.UnmanagedValue) == System.DateTime.MinValue)
                 {
-                    return (uint)(GenericValue.UnmanagedValue);
+                    return (uint)GenericValue.UnmanagedValue;
                 }
                 else
                 {
                     // Any other date becomes its digits read as a number, year*10000 + month*100 +
                     // day.
-                    string buffer = value.ToString(date_format);
-                    return (Convert.ToUInt32(buffer));
+                    return Convert.ToUInt32(value.ToString(date_format));
                 }
 
             }
@@ -164,8 +163,7 @@ namespace LOGGDPR
             // Tick value 0 is MinValue and maps back to 0, matching DateTimeToUInt32.
             if (res != DateTime.MinValue)
             {
-                string buffer = res.ToString(date_format);
-                return (Convert.ToUInt32(buffer));
+                return Convert.ToUInt32(res.ToString(date_format));
             }
             return 0;
         }

@@ -7,8 +7,7 @@ namespace LOGGDPR
     {
         public static string ReadPar(string name)
         {
-            var par = ConfigurationManager.AppSettings[name];
-            return par;
+            return ConfigurationManager.AppSettings[name];
         }
 
         public static bool ReadBoolPar(string name)

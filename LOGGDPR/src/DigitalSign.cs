@@ -43,7 +43,7 @@ namespace LOGGDPR
 		{
             Issuer = string.Empty;
             msgErr = string.Empty;
-            X509Certificate2 signIssuer;
+            X509Certificate2 signCertificate;
 
 			try
 			{
@@ -52,8 +52,7 @@ namespace LOGGDPR
 					return false;
 				}
 
-                var cert1 = X509Certificate.CreateFromSignedFile(filePath);
-                signIssuer = new X509Certificate2(cert1);
+                signCertificate = new X509Certificate2(X509Certificate.CreateFromSignedFile(filePath));
 
                 var fileInfo = new WINTRUST_FILE_INFO { cbStruct = Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)), pcwszFilePath = filePath };
                 var trustData = new WINTRUST_DATA { cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA)), dwUIChoice = WTD_UI_NONE, dwUnionChoice = WTD_CHOICE_FILE, pFile = Marshal.AllocHGlobal(fileInfo.cbStruct) };
@@ -76,7 +75,7 @@ namespace LOGGDPR
 			}
 
 
-            Issuer = signIssuer.Issuer;
+            Issuer = signCertificate.Issuer;
             if (Issuer.StartsWith("CN="))
             {
                 Issuer = Issuer.Substring(3);

@@ -121,7 +121,7 @@ namespace LOGGDPR
             Attribute[] attrs = (Attribute[])field.GetCustomAttributes(typeof(MarshalAsAttribute), false);
             MarshalAsAttribute attr = (MarshalAsAttribute)attrs[0];
 
-            return CommonOperations.StringToCharArray(value, ((ushort)(attr.SizeConst)));
+            return CommonOperations.StringToCharArray(value, (ushort)attr.SizeConst);
         }
         /// <summary>
         /// Same lookup as above, but with the zero-filled, right-aligned code conversion.
@@ -132,7 +132,7 @@ namespace LOGGDPR
             Attribute[] attrs = (Attribute[])field.GetCustomAttributes(typeof(MarshalAsAttribute), false);
             MarshalAsAttribute attr = (MarshalAsAttribute)attrs[0];
 
-            return CommonOperations.StringToCodeArray(value, ((ushort)(attr.SizeConst)));
+            return CommonOperations.StringToCodeArray(value, (ushort)attr.SizeConst);
         }
         /// <summary>
         /// The getters return the raw char array as a string, trailing pad spaces included, which
